@@ -1087,7 +1087,7 @@ namespace GuideWpfReportLibrary
 											++CurrItemIndex;
 										}
 
-										currcount += currcount2*20;
+										currcount += currcount2*22;
 
 										for (int row = 0; row < currcount2; ++row)
 										{

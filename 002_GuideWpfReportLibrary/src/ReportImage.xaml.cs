@@ -396,13 +396,13 @@ namespace GuideWpfReportLibrary
                 // menu opens at the cursor.
                 Point point = Mouse.GetPosition(this.Layout);
                 //不超出父容器
-                if (point.X + MenuOffset + Menu.Width > this.Layout.Width)
+                if (point.X + MenuOffset + Menu.Width > this.Layout.ActualWidth)
                 {
-                    point.X = this.Layout.Width - MenuOffset - Menu.Width;
+                    point.X = this.Layout.ActualWidth - MenuOffset - Menu.Width;
                 }
-                if (point.Y + MenuOffset + Menu.Height > this.Layout.Height)
+                if (point.Y + MenuOffset + Menu.Height > this.Layout.ActualHeight)
                 {
-                    point.Y = this.Layout.Height - MenuOffset - Menu.Height;
+                    point.Y = this.Layout.ActualHeight - MenuOffset - Menu.Height;
                 }
                 Menu.Margin = new Thickness(point.X, point.Y, 0, 0);
                 Menu.Visibility = Visibility.Visible;

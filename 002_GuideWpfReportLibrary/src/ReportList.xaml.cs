@@ -156,11 +156,14 @@ namespace GuideWpfReportLibrary
                 if (menuIndex == 0)
                 {
                     Title.Text = data;
+                    if (_ItemsParent.Count > 0)
+                        _ItemsParent[0] = data;
                     IsOld = true;
                 }
                 else if (DataPanel.Children.Count >= menuIndex * 3)
                 {
                     ((TextBox)DataPanel.Children[(menuIndex - 1) * 3 + 1]).Text = data;
+                    SetStoredValue(0, menuIndex - 1, data);
                     IsOld = true;
                 }
             }
@@ -169,16 +172,28 @@ namespace GuideWpfReportLibrary
                 if (menuIndex == 0)
                 {
                     ((TextBlock)Layout.Children[9 + (paramIndex - 1) * 4]).Text = data;
+                    _ItemsParent[paramIndex] = data;
                     IsOld = true;
                 }
                 else if (((Grid)Layout.Children[9 + (paramIndex - 1) * 4 + 3]).Children.Count >= menuIndex * 3)
                 {
                     ((TextBox)((Grid)Layout.Children[9 + (paramIndex - 1) * 4 + 3]).Children[(menuIndex - 1) * 3 + 1]).Text = data;
+                    SetStoredValue(paramIndex, menuIndex - 1, data);
                     IsOld = true;
                 }
             }
 
             return IsOld;
+        }
+
+        /// <summary>
+        /// Keeps the stored row, which GetData reads, in step with the value shown.
+        /// </summary>
+        private void SetStoredValue(int group, int row, string data)
+        {
+            DataFormat Tmp = _ItemsChild[group][row];
+            Tmp.value = data;
+            _ItemsChild[group][row] = Tmp;
         }
 
         public void LoadData(Dictionary<string, List<KeyValuePair<string, string>>> data)

@@ -306,13 +306,15 @@ namespace PelmeVik.MeasureControlLib
             // the span centreX−i..centreX+i on both mirrored rows centreY+j and centreY−j.
             for (int j = _middle; j >= 0; j--)
             {
-                for (int i = _x; i < _radius; i++)
+                for (int i = _x; i <= _radius; i++)
                 {
                     // Cross-multiplied form of i²/a² + j²/b² >= 1, with a = half width and b =
                     // half height, so no division is needed. For a 10 × 10 box, a² = b² = 25 and c
                     // = 625; at j = 5, i = 0 gives 0 + 25·25 = 625, so that row is one pixel wide.
                     _h = Math.Pow(i, 2) * _ry + Math.Pow(j, 2) * _rx;
-                    if (_h >= _c)
+                    // A row in which every offset below the radius lies inside gets the full
+                    // span up to the radius.
+                    if (_h >= _c || i == _radius)
                     {
                         for (int k = _centerX - i; k <= _centerX + i; k++)
                         {
@@ -320,8 +322,7 @@ namespace PelmeVik.MeasureControlLib
                             _InnerPointList.Add(new Point(k, _centerY - j));
                         }
                         // Rows nearer j = 0 are never narrower, so the next row's search starts
-                        // from this i instead of 0. A row where no i below _radius qualifies adds
-                        // no points.
+                        // from this i instead of 0.
                         _x = i;
                         break;
                     }

@@ -809,6 +809,7 @@ namespace PelmeVik.MeasureControlLib
             this.RegisterName(wnLine.Name, wnLine);
             wnLine.SetPoint(_pointList[_pointList.Count - 1].X, _pointList[_pointList.Count - 1].Y,
                 point.X, point.Y);
+            Layout.Children.Add(wnLine);
 
             wnLine = new MoveLineControl();
             wnLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
@@ -816,6 +817,7 @@ namespace PelmeVik.MeasureControlLib
                 .GetValue(Storyboard.TargetNameProperty).ToString();
             this.RegisterName(wnLine.Name, wnLine);
             wnLine.SetPoint(_pointList[0].X, _pointList[0].Y, point.X, point.Y);
+            Layout.Children.Add(wnLine);
 
             // While _AnimationOn is set, all mouse handlers do nothing. It is cleared only in the
             // storyboard Completed handlers.
@@ -841,9 +843,9 @@ namespace PelmeVik.MeasureControlLib
         {
             this.UnregisterName(((Storyboard)this.Resources["AddPointAnimation"]).Children[4]
                 .GetValue(Storyboard.TargetNameProperty).ToString());
-            // The three helper lines added last in AddNewPoint are removed from the end in reverse
-            // order: Children[4], then [6], then [2] target names. Their names are unregistered
-            // first so the storyboard names can be registered again on the next add.
+            // The lines named after Children[4], [2] and [6] are the last three children that
+            // AddNewPoint added, and are removed from the end. Their names are unregistered first
+            // so the storyboard names can be registered again on the next add.
             Layout.Children.RemoveAt(Layout.Children.Count - 1);
             this.UnregisterName(((Storyboard)this.Resources["AddPointAnimation"]).Children[6]
                 .GetValue(Storyboard.TargetNameProperty).ToString());

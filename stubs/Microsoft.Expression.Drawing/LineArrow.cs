@@ -16,14 +16,15 @@ namespace Microsoft.Expression.Controls
     {
         const double HeadAngle = 20;
 
+        // Arranging again drops the geometry that Shape has cached, so a change redraws.
         public static readonly DependencyProperty StartCornerProperty = DependencyProperty.Register("StartCorner", typeof(CornerType), typeof(LineArrow),
-            new FrameworkPropertyMetadata(CornerType.TopLeft, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(CornerType.TopLeft, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty StartArrowProperty = DependencyProperty.Register("StartArrow", typeof(ArrowType), typeof(LineArrow),
-            new FrameworkPropertyMetadata(ArrowType.NoArrow, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(ArrowType.NoArrow, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty EndArrowProperty = DependencyProperty.Register("EndArrow", typeof(ArrowType), typeof(LineArrow),
-            new FrameworkPropertyMetadata(ArrowType.OpenArrow, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(ArrowType.OpenArrow, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty ArrowSizeProperty = DependencyProperty.Register("ArrowSize", typeof(double), typeof(LineArrow),
-            new FrameworkPropertyMetadata(10.0, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(10.0, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public CornerType StartCorner { get { return (CornerType)GetValue(StartCornerProperty); } set { SetValue(StartCornerProperty, value); } }
         public ArrowType StartArrow { get { return (ArrowType)GetValue(StartArrowProperty); } set { SetValue(StartArrowProperty, value); } }

@@ -98,7 +98,11 @@ namespace Microsoft.Reporting.WinForms
             double pageWidth = Cm(Child(Child(root, "Page"), "PageWidth"));
             double bodyHeight = Cm(Child(Child(root, "Body"), "Height"));
             List<Item> items = ReadItems(root);
+            // The body is a little shorter than its pages, so a page is also counted for every
+            // item that starts on it.
             int pageCount = Math.Max(1, (int)Math.Ceiling(bodyHeight / pageHeight));
+            foreach (Item item in items)
+                pageCount = Math.Max(pageCount, (int)(item.Top / pageHeight) + 1);
             string reportName = Path.GetFileNameWithoutExtension(ReportPath);
 
             for (int page = 0; page < pageCount; page++)

@@ -303,7 +303,8 @@ namespace PelmeVik.MeasureControlLib
             double _h;
             // Scan rows from the horizontal middle (j = half height) up to the top (j = 0). In
             // each row, find the first x offset i that lies on or outside the ellipse, then fill
-            // the span centreX−i..centreX+i on both mirrored rows centreY+j and centreY−j.
+            // the span centreX−i..centreX+i on both mirrored rows centreY+j and centreY−j (one row
+            // at j = 0).
             for (int j = _middle; j >= 0; j--)
             {
                 for (int i = _x; i <= _radius; i++)
@@ -319,7 +320,8 @@ namespace PelmeVik.MeasureControlLib
                         for (int k = _centerX - i; k <= _centerX + i; k++)
                         {
                             _InnerPointList.Add(new Point(k, _centerY + j));
-                            _InnerPointList.Add(new Point(k, _centerY - j));
+                            if (j != 0)
+                                _InnerPointList.Add(new Point(k, _centerY - j));
                         }
                         // Rows nearer j = 0 are never narrower, so the next row's search starts
                         // from this i instead of 0.

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using GuideWpfReportLibrary;
 using Microsoft.Win32;
 using PelmeVik.MeasureControlLib;
@@ -31,6 +32,8 @@ namespace PelmeVik
             InitializeComponent();
             View3D.CurrPosChanged += (sender, e) => Status.Text = FindResource("MainWindow_Pixel") + View3D.CurrPoint.ToString();
             Transition.OnTransitionEnded += (sender, e) => Status.Text = FindResource("MainWindow_TransitionEnded") + Transition.Transition.ToString();
+            // Each caption follows its analyser after a drag, a resize or a vertex added or deleted.
+            Measuring.OnAnalyserPositionChanged += (sender, index) => Remark.SetStaticLabelPos(index, Measuring.GetAnalyserVertex(index));
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -58,6 +61,12 @@ namespace PelmeVik
             Transition.PicTransition(new StreamPicture(_colourPicture));
 
             Report.LoadReport();
+            // The new report parts clear themselves when they load, so they are filled after that.
+            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(FillReport));
+        }
+
+        void FillReport()
+        {
             Report.SetParam(new Dictionary<string, List<KeyValuePair<string, string>>>
             {
                 { "图像", new List<KeyValuePair<string, string>>
@@ -146,7 +155,9 @@ namespace PelmeVik
 
         private void RemoveAnalyser_Click(object sender, RoutedEventArgs e)
         {
-            Measuring.RemoveCurrentAnalyser();
+            int index = Measuring.GetSelectedAnalyserIndex();
+            if (Measuring.RemoveCurrentAnalyser())
+                Remark.RemoveStaticLabel(index);
         }
 
         /// <summary>Shows the picture again, in colour or grey in turn, through the next transition.</summary>

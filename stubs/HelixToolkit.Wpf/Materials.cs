@@ -61,8 +61,15 @@ namespace HelixToolkit.Wpf
                 return after.Color;
             if (after == null || after.Offset == before.Offset)
                 return before.Color;
-            float t = (float)((offset - before.Offset) / (after.Offset - before.Offset));
-            return before.Color * (1 - t) + after.Color * t;
+            // The bytes are blended directly, as the gradient brush itself blends them.
+            double t = (offset - before.Offset) / (after.Offset - before.Offset);
+            Color a = before.Color, b = after.Color;
+            return Color.FromArgb(Blend(a.A, b.A, t), Blend(a.R, b.R, t), Blend(a.G, b.G, t), Blend(a.B, b.B, t));
+        }
+
+        static byte Blend(byte from, byte to, double t)
+        {
+            return (byte)Math.Round(from + (to - from) * t);
         }
     }
 

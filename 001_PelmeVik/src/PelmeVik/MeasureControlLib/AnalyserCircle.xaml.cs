@@ -288,6 +288,8 @@ namespace PelmeVik.MeasureControlLib
 
         public void EndMoveAnalyser()
         {
+            // The drag has ended, so later MovePosition calls move nothing until the next press.
+            _CurrMoveType = MoveType.None;
             _InnerPointList.Clear();
 
             int _centerX = (int)(displayCircle.Bounds.Left + displayCircle.Bounds.Width / 2);

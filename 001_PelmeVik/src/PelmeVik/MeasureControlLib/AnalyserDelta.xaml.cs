@@ -383,6 +383,8 @@ namespace PelmeVik.MeasureControlLib
         //结束移动analyser
         public void EndMoveAnalyser()
         {
+            // The drag has ended, so later MovePosition calls move nothing until the next press.
+            _CurrMoveType = MoveType.None;
             if (PositionChanged)
             {
                 PositionChanged = false;

@@ -374,6 +374,8 @@ namespace PelmeVik.MeasureControlLib
         /// </summary>
         public void EndMoveAnalyser()
         {   
+            // The drag has ended, so later MovePosition calls move nothing until the next press.
+            _CurrMoveType = MoveType.None;
             _InnerPointList.Clear();
             #region bresenham
             int pointCnt = _pointList.Count;
@@ -381,9 +383,8 @@ namespace PelmeVik.MeasureControlLib
             double x0, x1, y0, y1;
             double m, b, x;
             // connectFlag tells the next row how far back to start filling horizontal gaps. 1
-            // means the last row ended on one exact pixel, 2 means it ended on a floor/floor+1
-            // pair, and 0 means no gap filling (used for the first row after a vertical or
-            // horizontal segment).
+            // means the last row ended on one exact pixel, as every segment does at its end
+            // point, 2 means it ended on a floor/floor+1 pair, and 0 means no gap filling.
             int connectFlag = 1;
             prePoint = _pointList[0];
             // Each segment adds its pixels after its start point, so shared vertices are listed
@@ -413,7 +414,7 @@ namespace PelmeVik.MeasureControlLib
                             _InnerPointList.Add(new Point(x0, yy));
                         }
                     }
-                    connectFlag = 0;
+                    connectFlag = 1;
                 }
                 else
                 {
@@ -520,9 +521,9 @@ namespace PelmeVik.MeasureControlLib
                             }
                         }
                     }
-                    // Reset so that the first row of the next segment does no gap filling from
-                    // this segment's last pixel.
-                    connectFlag = 0;
+                    // The segment ends on its end point, so the first row of the next segment
+                    // fills its gap from that one pixel.
+                    connectFlag = 1;
                 }
                 prePoint = curPoint;
             }

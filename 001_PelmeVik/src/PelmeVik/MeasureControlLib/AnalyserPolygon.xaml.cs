@@ -323,6 +323,8 @@ namespace PelmeVik.MeasureControlLib
             // edge pixels filled per row, then the extra border pixels merged in and everything
             // sorted by Y, then X. _pointList[0] is read without a check, so at least one corner
             // is needed.
+            // The drag has ended, so later MovePosition calls move nothing until the next press.
+            _CurrMoveType = MoveType.None;
             _InnerPointList.Clear();
             int count = _pointList.Count;
             Point p1, p2;

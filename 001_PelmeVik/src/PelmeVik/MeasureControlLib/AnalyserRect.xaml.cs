@@ -531,6 +531,8 @@ namespace PelmeVik.MeasureControlLib
         /// </summary>
         public void EndMoveAnalyser()
         {
+            // The drag has ended, so later MovePosition calls move nothing until the next press.
+            _CurrMoveType = MoveType.None;
             _InnerPointList.Clear();
 
             int left = (int)displayRect.Rect.Left;

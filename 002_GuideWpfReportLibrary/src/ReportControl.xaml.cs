@@ -343,6 +343,8 @@ namespace GuideWpfReportLibrary
 					for (int j = 0; j < panelNode.ChildNodes.Count; j++)
 					{
 						XmlNode elementNode = panelNode.ChildNodes[j];
+						// A node of no known kind, such as a comment, adds nothing.
+						element = null;
 						// The order of these checks matters because they match by Contains.
 						// HeaderDescription and FooterDescription have to be tested before the
 						// general Description.
@@ -1344,12 +1346,19 @@ namespace GuideWpfReportLibrary
 				printDocument.PrintController = standardPrintController;
 
 				printDocument.PrintPage += new PrintPageEventHandler(PrintPage);
-				printDocument.Print();
-				if (m_streams != null)
+				try
 				{
-					foreach (Stream stream in m_streams)
-						stream.Close();
-					m_streams = null;
+					printDocument.Print();
+				}
+				finally
+				{
+					// The page files are closed even when printing fails.
+					if (m_streams != null)
+					{
+						foreach (Stream stream in m_streams)
+							stream.Close();
+						m_streams = null;
+					}
 				}
 				File.Delete(AppDomain.CurrentDomain.BaseDirectory + "temp.rdlc");
 				return true;
@@ -1360,8 +1369,8 @@ namespace GuideWpfReportLibrary
 		{
 			// Each PrintPage call draws the next rendered EMF stretched to the page bounds.
 			// HasMorePages keeps the print going until every stream has been used.
-			Metafile pageImage = new Metafile(m_streams[m_currentPageIndex]);
-			ev.Graphics.DrawImage(pageImage, ev.PageBounds);
+			using (Metafile pageImage = new Metafile(m_streams[m_currentPageIndex]))
+				ev.Graphics.DrawImage(pageImage, ev.PageBounds);
 
 			m_currentPageIndex++;
 			ev.HasMorePages = (m_currentPageIndex < m_streams.Count);
@@ -1516,6 +1525,10 @@ namespace GuideWpfReportLibrary
 			nodeTextRuns.AppendChild(nodeTextRun);
 
 			XmlNode nodeValue = doc.CreateNode(XmlNodeType.Element, "Value", "");
+			// A value that starts with "=" is read as an expression, so such text is written as
+			// a string constant expression that gives the text itself.
+			if (txt != null && txt.StartsWith("=", StringComparison.Ordinal))
+				txt = "=\"" + txt.Replace("\"", "\"\"") + "\"";
 			nodeValue.InnerText = txt;
 			nodeTextRun.AppendChild(nodeValue);
 

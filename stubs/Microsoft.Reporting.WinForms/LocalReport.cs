@@ -191,7 +191,12 @@ namespace Microsoft.Reporting.WinForms
 
         static string ValueOf(XmlElement textbox)
         {
-            return Child(Child(Child(Child(Child(textbox, "Paragraphs"), "Paragraph"), "TextRuns"), "TextRun"), "Value").InnerText;
+            string value = Child(Child(Child(Child(Child(textbox, "Paragraphs"), "Paragraph"), "TextRuns"), "TextRun"), "Value").InnerText;
+            // A string constant expression, ="...", gives the text between its quotes, with each
+            // doubled quote read as one.
+            if (value.Length >= 3 && value.StartsWith("=\"", StringComparison.Ordinal) && value.EndsWith("\"", StringComparison.Ordinal))
+                return value.Substring(2, value.Length - 3).Replace("\"\"", "\"");
+            return value;
         }
 
         /// <summary>The parameter named in "=System.Convert.FromBase64String(Parameters!NAME.Value)".</summary>

@@ -69,8 +69,12 @@ namespace GuideWpfReportLibrary
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            DataPanel.Children.Clear();
-            Delete.Visibility = Visibility.Hidden;
+            // Rows that were loaded or added before, or before a reload, are kept.
+            if (_ItemsChild.Count == 0)
+            {
+                DataPanel.Children.Clear();
+                Delete.Visibility = Visibility.Hidden;
+            }
             Add.Visibility = Visibility.Visible;
         }
 
@@ -144,6 +148,10 @@ namespace GuideWpfReportLibrary
             }
 
             DataPanel.Children.Clear();
+            // With no rows left, the split and the panel are empty and there is nothing to delete.
+            VerticalSplit.Height = 0;
+            DataPanel.Height = 0;
+            Delete.Visibility = Visibility.Hidden;
         }
 
         public bool UpdateData(int paramIndex, int menuIndex, string data)

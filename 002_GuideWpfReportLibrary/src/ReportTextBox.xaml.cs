@@ -52,19 +52,13 @@ namespace GuideWpfReportLibrary
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ReportTextBox), new UIPropertyMetadata("", new PropertyChangedCallback(Text_PropertyChanged)));
         private static void Text_PropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
-            // Writes to whichever of the two text elements is visible. Calling Txt_LostFocus then
-            // restyles the box: an empty value brings back DefaultText in italic, and any other
-            // value is shown in normal style. The callback runs only when the value actually
-            // changes.
-            if (((ReportTextBox)source).Txt.Visibility == Visibility.Visible)
-            {
-                ((ReportTextBox)source).Txt.Text = e.NewValue.ToString();
-                ((ReportTextBox)source).Txt_LostFocus(((ReportTextBox)source).Txt, null);
-            }
-            else
-            {
-                ((ReportTextBox)source).Txt1.Text = e.NewValue.ToString();
-            }
+            // Writes to both text elements, so the value shows whichever of them Editable makes
+            // visible, and a null value shows as empty. Calling Txt_LostFocus then restyles the
+            // box: an empty value brings back DefaultText in italic, and any other value is shown
+            // in normal style. The callback runs only when the value actually changes.
+            ((ReportTextBox)source).Txt1.Text = System.Convert.ToString(e.NewValue);
+            ((ReportTextBox)source).Txt.Text = System.Convert.ToString(e.NewValue);
+            ((ReportTextBox)source).Txt_LostFocus(((ReportTextBox)source).Txt, null);
         }
         public string Text
         {
@@ -116,14 +110,17 @@ namespace GuideWpfReportLibrary
 
         private void Txt_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Leaving the box empty restores the hint.
+            // Leaving the box empty restores the hint. The stored Text then takes what was
+            // typed, so a later assignment of any other value reaches the box.
             if (Txt.Text == "")
             {
                 Txt.Text = DefaultText;
                 Txt.FontStyle = System.Windows.FontStyles.Italic;
+                SetCurrentValue(TextProperty, "");
                 return;
             }
             Txt.FontStyle = System.Windows.FontStyles.Normal;
+            SetCurrentValue(TextProperty, Txt.Text);
         }
 
         public bool Selected

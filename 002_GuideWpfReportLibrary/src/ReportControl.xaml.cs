@@ -1945,7 +1945,8 @@ namespace GuideWpfReportLibrary
 		/// <returns>元素控件</returns>
 		FrameworkElement TreatTemplateImageElement(XmlNode node,Grid parent)
 		{
-			if (node.Attributes["Enable"] != null && node.Attributes["Enable"].Value == "1")
+			// A node with no attributes, such as a comment, adds nothing.
+			if (node.Attributes != null && node.Attributes["Enable"] != null && node.Attributes["Enable"].Value == "1")
 			{
 				// These thick borders and the 96-pt labels are sized for the full-size template,
 				// which is then shrunk into the preview image.

@@ -156,10 +156,9 @@ namespace PelmeVik.MeasureControlLib
             // raised.
             EndMoveAnalyser();
 
-            var _ellipse = (System.Windows.Shapes.Shape)(Layout.Children[0]);
             // Distance from the control edge to the middle of the stroke: margin 3 + 1/2 = 3.5,
             // truncated to 3. MovePosition uses the same value, so the two stay consistent.
-            int _halfStroke = (int)(_ellipse.Margin.Left + _ellipse.StrokeThickness / 2);
+            int _halfStroke = (int)(ellipse.Margin.Left + ellipse.StrokeThickness / 2);
             this.Width = displayCircle.Bounds.Width + 2 * _halfStroke;
             this.Height = displayCircle.Bounds.Height + 2 * _halfStroke;
 
@@ -207,7 +206,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = -(int)this.Margin.Left;
                     }
-                    else if (this.Width - offsetX <= 2 * (((System.Windows.Shapes.Shape)(Layout.Children[0])).StrokeThickness + ellipse.Margin.Left + extra))
+                    else if (this.Width - offsetX <= 2 * (ellipse.StrokeThickness + ellipse.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -222,7 +221,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = -(int)this.Margin.Top;
                     }
-                    else if (this.Height - offsetY <= 2 * (((System.Windows.Shapes.Shape)(Layout.Children[0])).StrokeThickness + ellipse.Margin.Left + extra))
+                    else if (this.Height - offsetY <= 2 * (ellipse.StrokeThickness + ellipse.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -235,7 +234,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = (int)(parent.ActualWidth - 1 - this.Margin.Left - this.Width);
                     }
-                    else if (this.Width + offsetX <= 2 * (((System.Windows.Shapes.Shape)(Layout.Children[0])).StrokeThickness + ellipse.Margin.Left + extra))
+                    else if (this.Width + offsetX <= 2 * (ellipse.StrokeThickness + ellipse.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -247,7 +246,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = (int)(parent.ActualHeight - 1 - this.Margin.Top - this.Height);
                     }
-                    else if (this.Height + offsetY <= 2 * (((System.Windows.Shapes.Shape)(Layout.Children[0])).StrokeThickness + ellipse.Margin.Left + extra))
+                    else if (this.Height + offsetY <= 2 * (ellipse.StrokeThickness + ellipse.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -255,8 +254,7 @@ namespace PelmeVik.MeasureControlLib
                 }
                 // Rebuild the geometry from the control's new size, the reverse of the sizing in
                 // AddAnalyser.
-                var _ellipse = (System.Windows.Shapes.Shape)(Layout.Children[0]);
-                int _halfStroke = (int)(_ellipse.Margin.Left + _ellipse.StrokeThickness / 2);
+                int _halfStroke = (int)(ellipse.Margin.Left + ellipse.StrokeThickness / 2);
                 var _bounds = new Rect(this.Margin.Left + _halfStroke, this.Margin.Top + _halfStroke, this.Width - 2 * _halfStroke, this.Height - 2 * _halfStroke);
                 displayCircle.Center = new Point((_bounds.Left + _bounds.Right) / 2, (_bounds.Top + _bounds.Bottom) / 2);
                 displayCircle.RadiusX = _bounds.Width / 2;
@@ -340,8 +338,7 @@ namespace PelmeVik.MeasureControlLib
             }
 
             // Row-major order (Y, then X) is what GetAnalyserPixels returns.
-            var _tmplist = _InnerPointList.OrderBy(c => c.Y).ThenBy(c => c.X);
-            _InnerPointList = _tmplist.ToList();
+            _InnerPointList = _InnerPointList.OrderBy(c => c.Y).ThenBy(c => c.X).ToList();
 
             // OnAnalyserPositionChanged is raised only here, after the pixel list has been
             // rebuilt. MovePosition only sets the flag, so the event waits until the move ends.

@@ -260,11 +260,10 @@ namespace PelmeVik.MeasureControlLib
             // it. The control size and margin below are also derived from displayRect.
             EndMoveAnalyser();
 
-            Shape rect = (Shape)Layout.Children[0];
             // Offset from the control's outer edge to the centre of the outline stroke: a margin
             // of 3 plus half of stroke 1 gives 3.5, truncated to 3. A region of 100x50 at (20,10)
             // therefore becomes a control of 106x56 with its margin at (17,7).
-            int offset = (int)(rect.Margin.Left + rect.StrokeThickness / 2);
+            int offset = (int)(rectangle.Margin.Left + rectangle.StrokeThickness / 2);
             Width = displayRect.Rect.Width + 2 * offset;
             Height = displayRect.Rect.Height + 2 * offset;
             Margin = new Thickness(displayRect.Rect.Left - offset,
@@ -325,7 +324,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = -(int)Margin.Left;
                     }
-                    else if (Width - offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width - offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -339,7 +338,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = -(int)Margin.Top;
                     }
-                    else if (Height - offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height - offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -354,7 +353,7 @@ namespace PelmeVik.MeasureControlLib
                         // Only the width changes, since the margin fixes the left edge.
                         offsetX = (int)(parent.ActualWidth - 1 - Margin.Left - Width);
                     }
-                    else if (Width + offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width + offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -367,7 +366,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = (int)(parent.ActualHeight - 1 - Margin.Top - Height);
                     }
-                    else if (Height + offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height + offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -380,7 +379,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = -(int)Margin.Left;
                     }
-                    else if (Width - offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width - offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -389,7 +388,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = -(int)Margin.Top;
                     }
-                    else if (Height - offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height - offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -404,7 +403,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = -(int)Margin.Left;
                     }
-                    else if (Width - offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width - offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -413,7 +412,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = (int)(parent.ActualHeight - 1 - Margin.Top - Height);
                     }
-                    else if (Height + offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height + offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -428,7 +427,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = (int)(parent.ActualWidth - 1 - Margin.Left - Width);
                     }
-                    else if (Width + offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width + offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -437,7 +436,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = -(int)Margin.Top;
                     }
-                    else if (Height - offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height - offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -452,7 +451,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetX = (int)(parent.ActualWidth - 1 - Margin.Left - Width);
                     }
-                    else if (Width + offsetX <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Width + offsetX <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetX = 0;
                     }
@@ -461,7 +460,7 @@ namespace PelmeVik.MeasureControlLib
                     {
                         offsetY = (int)(parent.ActualHeight - 1 - Margin.Top - Height);
                     }
-                    else if (Height + offsetY <= 2 * (((Shape)Layout.Children[0]).StrokeThickness + rectangle.Margin.Left + extra))
+                    else if (Height + offsetY <= 2 * (rectangle.StrokeThickness + rectangle.Margin.Left + extra))
                     {
                         offsetY = 0;
                     }
@@ -473,8 +472,7 @@ namespace PelmeVik.MeasureControlLib
                 // Rebuilds displayRect from the control's new bounds, the reverse of the sizing in
                 // AddAnalyser. With margin (17,7) and size 106x56, this gives back
                 // Rect(20,10,100,50).
-                Shape rect = (Shape)Layout.Children[0];
-                int offset = (int)(rect.Margin.Left + rect.StrokeThickness / 2);
+                int offset = (int)(rectangle.Margin.Left + rectangle.StrokeThickness / 2);
 
                 double x = Margin.Left + offset;
                 double y = Margin.Top + offset;

@@ -50,13 +50,11 @@ namespace PelmeVik.MeasureControlLib
                 {
                     // A selected spot is drawn above unselected ones, which sit at 0.
                     this.SetValue(Panel.ZIndexProperty, 10);
-                    Microsoft.Expression.Shapes.Arc arc = (Microsoft.Expression.Shapes.Arc)Layout.Children[0];
                     arc.Fill = new SolidColorBrush(Color.FromRgb(0, 255, 0));
                 }
                 else
                 {
                     this.SetValue(Panel.ZIndexProperty, 0);
-                    Microsoft.Expression.Shapes.Arc arc = (Microsoft.Expression.Shapes.Arc)Layout.Children[0];
                     // Restores the fill given in the XAML.
                     arc.Fill = new SolidColorBrush(Color.FromRgb(68, 68, 124));
                 }

@@ -333,19 +333,19 @@ namespace GuideWpfReportLibrary
             // The corners are tested before the body so that a press on a corner handle resizes
             // instead of moving. Handles that are Hidden are not hit-tested, so a corner can be
             // picked only while Selected is true.
-            if ((this.Layout.FindName("Left_Top") as Polyline).IsMouseOver)
+            if (Left_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Top;
             }
-            else if ((Layout.FindName("Left_Bottom") as Polyline).IsMouseOver)
+            else if (Left_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Bottom;
             }
-            else if ((Layout.FindName("Right_Top") as Polyline).IsMouseOver)
+            else if (Right_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Top;
             }
-            else if ((Layout.FindName("Right_Bottom") as Polyline).IsMouseOver)
+            else if (Right_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Bottom;
             }
@@ -360,19 +360,19 @@ namespace GuideWpfReportLibrary
         {
             if (Selected)
             {
-                if ((Layout.FindName("Left_Top") as Polyline).IsMouseOver)
+                if (Left_Top.IsMouseOver)
                 {
                     Cursor = System.Windows.Input.Cursors.SizeNWSE;
                 }
-                else if ((Layout.FindName("Left_Bottom") as Polyline).IsMouseOver)
+                else if (Left_Bottom.IsMouseOver)
                 {
                     Cursor = System.Windows.Input.Cursors.SizeNESW;
                 }
-                else if ((Layout.FindName("Right_Top") as Polyline).IsMouseOver)
+                else if (Right_Top.IsMouseOver)
                 {
                     Cursor = System.Windows.Input.Cursors.SizeNESW;
                 }
-                else if ((Layout.FindName("Right_Bottom") as Polyline).IsMouseOver)
+                else if (Right_Bottom.IsMouseOver)
                 {
                     Cursor = System.Windows.Input.Cursors.SizeNWSE;
                 }

@@ -823,19 +823,19 @@ namespace GuideWpfReportLibrary
         private void Layout_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // 定位点击的类型
-            if (((Polyline)Layout.FindName("Left_Top")).IsMouseOver)
+            if (Left_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Top;
             }
-            else if (((Polyline)Layout.FindName("Left_Bottom")).IsMouseOver)
+            else if (Left_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Bottom;
             }
-            else if (((Polyline)Layout.FindName("Right_Top")).IsMouseOver)
+            else if (Right_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Top;
             }
-            else if (((Polyline)Layout.FindName("Right_Bottom")).IsMouseOver)
+            else if (Right_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Bottom;
             }
@@ -850,19 +850,19 @@ namespace GuideWpfReportLibrary
             if (Selected)
             {
                 // Resize cursors match the diagonal each handle drags along.
-                if (((Polyline)Layout.FindName("Left_Top")).IsMouseOver)
+                if (Left_Top.IsMouseOver)
                 {
                     Cursor = Cursors.SizeNWSE;
                 }
-                else if (((Polyline)Layout.FindName("Left_Bottom")).IsMouseOver)
+                else if (Left_Bottom.IsMouseOver)
                 {
                     Cursor = Cursors.SizeNESW;
                 }
-                else if (((Polyline)Layout.FindName("Right_Top")).IsMouseOver)
+                else if (Right_Top.IsMouseOver)
                 {
                     Cursor = Cursors.SizeNESW;
                 }
-                else if (((Polyline)Layout.FindName("Right_Bottom")).IsMouseOver)
+                else if (Right_Bottom.IsMouseOver)
                 {
                     Cursor = Cursors.SizeNWSE;
                 }

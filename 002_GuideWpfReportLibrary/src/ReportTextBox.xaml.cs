@@ -356,19 +356,19 @@ namespace GuideWpfReportLibrary
         {
             // The corner handles are tested before the whole control, because IsMouseOver on the
             // control is also true while the pointer is over a handle.
-            if (((Polyline)(Layout.FindName("Left_Top"))).IsMouseOver)
+            if (Left_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Top;
             }
-            else if (((Polyline)(Layout.FindName("Left_Bottom"))).IsMouseOver)
+            else if (Left_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Left_Bottom;
             }
-            else if (((Polyline)(Layout.FindName("Right_Top"))).IsMouseOver)
+            else if (Right_Top.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Top;
             }
-            else if (((Polyline)(Layout.FindName("Right_Bottom"))).IsMouseOver)
+            else if (Right_Bottom.IsMouseOver)
             {
                 _CurrMoveType = MoveType.Right_Bottom;
             }
@@ -385,19 +385,19 @@ namespace GuideWpfReportLibrary
             // The cursor is updated only while selected. Otherwise it keeps whatever was last set.
             if (Selected)
             {
-                if (((Polyline)(Layout.FindName("Left_Top"))).IsMouseOver)
+                if (Left_Top.IsMouseOver)
                 {
                     this.Cursor = Cursors.SizeNWSE;
                 }
-                else if (((Polyline)(Layout.FindName("Left_Bottom"))).IsMouseOver)
+                else if (Left_Bottom.IsMouseOver)
                 {
                     this.Cursor = Cursors.SizeNESW;
                 }
-                else if (((Polyline)(Layout.FindName("Right_Top"))).IsMouseOver)
+                else if (Right_Top.IsMouseOver)
                 {
                     this.Cursor = Cursors.SizeNESW;
                 }
-                else if (((Polyline)(Layout.FindName("Right_Bottom"))).IsMouseOver)
+                else if (Right_Bottom.IsMouseOver)
                 {
                     this.Cursor = Cursors.SizeNWSE;
                 }

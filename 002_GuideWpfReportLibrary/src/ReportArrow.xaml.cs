@@ -176,7 +176,7 @@ namespace GuideWpfReportLibrary
                 // into the direction from the end back toward the start, with y growing downward.
                 // Example: start (25,35), end (115,85) gives atan(50/90) = 29.05° and TopLeft
                 // 209.05°.
-                angle = Math.Atan(Math.Abs((endP.Y - startP.Y) / (endP.X - startP.X))) * 180 / 3.1415926535897932;  // degree angle;
+                angle = Math.Atan(Math.Abs((endP.Y - startP.Y) / (endP.X - startP.X))) * 180 / Math.PI;  // degree angle;
 
                 // BottomRight needs no adjustment: the end is up-left of the start, so the back
                 // direction is the acute angle itself.

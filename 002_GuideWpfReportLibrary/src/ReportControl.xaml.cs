@@ -1041,7 +1041,7 @@ namespace GuideWpfReportLibrary
 									// rows. Each row has a one-pixel-equivalent rule line, and all
 									// of these are converted to cm with the same page scale.
 									double TextSumHeight = 1 * 24 * (PageHeight / page.ActualHeight);
-									double TextHeight = 22 * (PageHeight / page.ActualHeight);
+									double TextHeight = ReportList.RowHeight * (PageHeight / page.ActualHeight);
 									// Half of the list width, after removing the width of the
 									// one-pixel divider, goes to each of the key and value
 									// columns.
@@ -1077,7 +1077,7 @@ namespace GuideWpfReportLibrary
 											// remains. For example, with Height 200 and currcount
 											// 25, (200 - 25) / 22 gives 7 rows, and this is capped
 											// by the number of entries in the group.
-											currcount2 = (int)(((panel.Children[k] as ReportList).Height - currcount) / 22);
+											currcount2 = (int)(((panel.Children[k] as ReportList).Height - currcount) / ReportList.RowHeight);
 											if (param.Count < currcount2)
 											{
 												currcount2 = param.Count;
@@ -1089,7 +1089,7 @@ namespace GuideWpfReportLibrary
 											++CurrItemIndex;
 										}
 
-										currcount += currcount2*22;
+										currcount += currcount2 * ReportList.RowHeight;
 
 										for (int row = 0; row < currcount2; ++row)
 										{

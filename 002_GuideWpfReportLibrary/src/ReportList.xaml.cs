@@ -287,7 +287,7 @@ namespace GuideWpfReportLibrary
                         // Width uses the current DataPanel width; a later size change sets it
                         // again through UserControl_SizeChanged.
                         TextTmp1.Width = (DataPanel.ActualWidth - VerticalSplit.ActualWidth) / 2;
-                        TextTmp1.Height = 22;
+                        TextTmp1.Height = RowHeight;
                         TextTmp1.Margin = new Thickness(0, RowHeight * i, 0, 0);
                         TextTmp1.FontStyle = FontStyles.Normal;
                         TextTmp1.GotFocus += tb_GotFocus;
@@ -307,7 +307,7 @@ namespace GuideWpfReportLibrary
                         TextTmp1.VerticalAlignment = VerticalAlignment.Top;
                         TextTmp1.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                         TextTmp1.Width = (DataPanel.ActualWidth - VerticalSplit.ActualWidth) / 2;
-                        TextTmp1.Height = 22;
+                        TextTmp1.Height = RowHeight;
                         TextTmp1.Margin = new Thickness(0, RowHeight * i, 0, 0);
                         TextTmp1.FontStyle = FontStyles.Normal;
                         TextTmp1.GotFocus += tb_GotFocus;
@@ -348,7 +348,7 @@ namespace GuideWpfReportLibrary
                         TextTmp1.VerticalAlignment = VerticalAlignment.Top;
                         TextTmp1.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                         TextTmp1.Width = (DataPanel.ActualWidth - VerticalSplit.ActualWidth) / 2;
-                        TextTmp1.Height = 22;
+                        TextTmp1.Height = RowHeight;
                         TextTmp1.Margin = new Thickness(0, RowHeight * i, 0, 0);
                         TextTmp1.FontStyle = FontStyles.Normal;
                         TextTmp1.GotFocus += tb_GotFocus;
@@ -365,7 +365,7 @@ namespace GuideWpfReportLibrary
                         TextTmp1.VerticalAlignment = VerticalAlignment.Top;
                         TextTmp1.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                         TextTmp1.Width = (DataPanel.ActualWidth - VerticalSplit.ActualWidth) / 2;
-                        TextTmp1.Height = 22;
+                        TextTmp1.Height = RowHeight;
                         TextTmp1.Margin = new Thickness(0, RowHeight * i, 0, 0);
                         TextTmp1.FontStyle = FontStyles.Normal;
                         TextTmp1.GotFocus += tb_GotFocus;
@@ -381,7 +381,7 @@ namespace GuideWpfReportLibrary
                         RectTmp.Margin = new Thickness(0, 21 + RowHeight * i, 0, 0);
                         DataPanel.Children.Add(RectTmp);
 
-                        Top += 22;
+                        Top += RowHeight;
                     }
                 }
 
@@ -414,7 +414,7 @@ namespace GuideWpfReportLibrary
             }
 
             // 添加子项
-            VerticalSplit.Height += 22;
+            VerticalSplit.Height += RowHeight;
 
             TextBox TextTmp1 = new TextBox();
             TextTmp1.Foreground = new SolidColorBrush((Color)Resources["ContentFontColor"]);
@@ -472,7 +472,7 @@ namespace GuideWpfReportLibrary
         private void Delete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Removes the last row: its three children, its data entry and 22 pixels of the split.
-            VerticalSplit.Height -= 22;
+            VerticalSplit.Height -= RowHeight;
 
             DataPanel.Children.RemoveRange(DataPanel.Children.Count - 3, 3);
             _ItemsChild[0].RemoveAt(_ItemsChild[0].Count - 1);

@@ -15,7 +15,7 @@ namespace GuideWpfReportLibrary
         /// Half-angle in degrees between the shaft and each arrowhead wing in GetArrowSidePoints;
         /// the wings sit at direction ±20°.
         /// </summary>
-        const int _sildeArrowAngle = 20;
+        const int _sideArrowAngle = 20;
 
         /// <summary>
         /// Set on mouse-down and cleared on mouse-up; MovePosition does nothing while it is None.
@@ -203,13 +203,13 @@ namespace GuideWpfReportLibrary
 
             // The cast truncates toward zero. Example: 229.05° with ArrowSize 10 gives cos -6.55 →
             // -6 and sin -7.55 → -7, so the tip is about (109,78).
-            int offsetX = (int)(Math.Cos(Math.PI * (angle + _sildeArrowAngle) / 180) * Arrow.ArrowSize);
-            int offsetY = (int)(Math.Sin(Math.PI * (angle + _sildeArrowAngle) / 180) * Arrow.ArrowSize);
+            int offsetX = (int)(Math.Cos(Math.PI * (angle + _sideArrowAngle) / 180) * Arrow.ArrowSize);
+            int offsetY = (int)(Math.Sin(Math.PI * (angle + _sideArrowAngle) / 180) * Arrow.ArrowSize);
 
             pList[0] = new Point(endP.X + offsetX, endP.Y + offsetY);
 
-            offsetX = (int)(Math.Cos(Math.PI * (angle - _sildeArrowAngle) / 180) * Arrow.ArrowSize);
-            offsetY = (int)(Math.Sin(Math.PI * (angle - _sildeArrowAngle) / 180) * Arrow.ArrowSize);
+            offsetX = (int)(Math.Cos(Math.PI * (angle - _sideArrowAngle) / 180) * Arrow.ArrowSize);
+            offsetY = (int)(Math.Sin(Math.PI * (angle - _sideArrowAngle) / 180) * Arrow.ArrowSize);
 
 
             pList[1] = new Point(endP.X + offsetX, endP.Y + offsetY);

@@ -51,7 +51,7 @@ namespace GuideWpfReportLibrary
 		}
 		struct operationData
 		{
-			public Point srartP;
+			public Point startP;
 			public Point endP;
 		}
 		private operationData operation = new operationData();
@@ -96,7 +96,7 @@ namespace GuideWpfReportLibrary
 		}
 		#endregion
 
-		#region Obejct construct
+		#region Object construct
 
 		public ReportControl()
 		{
@@ -1441,14 +1441,14 @@ namespace GuideWpfReportLibrary
 					string fileNameExtension;
 					if (type == ExportType.Word)//导出为word
 					{
-						byte[] excelbutes = viewer.LocalReport.Render(
+						byte[] reportBytes = viewer.LocalReport.Render(
 						  "Word", null, out mimeType, out encoding,
 						  out fileNameExtension,
 						  out streamids, out warnings);
 						try
 						{
 							FileStream fs = new FileStream(filename, FileMode.Create);
-							fs.Write(excelbutes, 0, excelbutes.Length);
+							fs.Write(reportBytes, 0, reportBytes.Length);
 							fs.Close();
 						}
 						catch (Exception ex)
@@ -1458,14 +1458,14 @@ namespace GuideWpfReportLibrary
 					}
 					else if (type == ExportType.Excel)//导出为excel
 					{
-						byte[] excelbutes = viewer.LocalReport.Render(
+						byte[] reportBytes = viewer.LocalReport.Render(
 						  "Excel", null, out mimeType, out encoding,
 						  out fileNameExtension,
 						  out streamids, out warnings);
 						try
 						{
 							FileStream fs = new FileStream(filename, FileMode.Create);
-							fs.Write(excelbutes, 0, excelbutes.Length);
+							fs.Write(reportBytes, 0, reportBytes.Length);
 							fs.Close();
 						}
 						catch (Exception ex)
@@ -1475,14 +1475,14 @@ namespace GuideWpfReportLibrary
 					}
 					else if (type == ExportType.PDF)//导出为pdf
 					{
-						byte[] excelbutes = viewer.LocalReport.Render(
+						byte[] reportBytes = viewer.LocalReport.Render(
 						  "PDF", null, out mimeType, out encoding,
 						  out fileNameExtension,
 						  out streamids, out warnings);
 						try
 						{
 							FileStream fs = new FileStream(filename, FileMode.Create);
-							fs.Write(excelbutes, 0, excelbutes.Length);
+							fs.Write(reportBytes, 0, reportBytes.Length);
 							fs.Close();
 						}
 						catch (Exception ex)
@@ -1596,18 +1596,18 @@ namespace GuideWpfReportLibrary
 		}
 		static XmlNode TreatRDLCLine(XmlDocument doc, int CurrItemIndex, double top, double left, double width, double height = 0, double thickness = 0, string color = "")
 		{
-			XmlNode nodeTextBox1 = doc.CreateNode(XmlNodeType.Element, "Line", "");
+			XmlNode nodeLine = doc.CreateNode(XmlNodeType.Element, "Line", "");
 			XmlAttribute att = doc.CreateAttribute("Name");
 			att.Value = "Line" + CurrItemIndex;
-			nodeTextBox1.Attributes.Append(att);
+			nodeLine.Attributes.Append(att);
 
 			XmlNode nodeTop1 = doc.CreateNode(XmlNodeType.Element, "Top", "");
 			nodeTop1.InnerText = top.ToString("F5") + "cm";
-			nodeTextBox1.AppendChild(nodeTop1);
+			nodeLine.AppendChild(nodeTop1);
 
 			XmlNode nodeLeft1 = doc.CreateNode(XmlNodeType.Element, "Left", "");
 			nodeLeft1.InnerText = left.ToString("F5") + "cm";
-			nodeTextBox1.AppendChild(nodeLeft1);
+			nodeLine.AppendChild(nodeLeft1);
 
 			XmlNode nodeHeight1 = doc.CreateNode(XmlNodeType.Element, "Height", "");
 			// When the line would run above the container's top edge, the height written becomes
@@ -1621,7 +1621,7 @@ namespace GuideWpfReportLibrary
 			{
 				nodeHeight1.InnerText = height.ToString("F5") + "cm";
 			}
-			nodeTextBox1.AppendChild(nodeHeight1);
+			nodeLine.AppendChild(nodeHeight1);
 
 			XmlNode nodeWidth1 = doc.CreateNode(XmlNodeType.Element, "Width", "");
 			// This is the same rule for the horizontal extent. When left + width < 0, the width
@@ -1634,11 +1634,11 @@ namespace GuideWpfReportLibrary
 			{
 				nodeWidth1.InnerText = width.ToString("F5") + "cm";
 			}
-			nodeTextBox1.AppendChild(nodeWidth1);
+			nodeLine.AppendChild(nodeWidth1);
 
 			XmlNode nodeZIndex1 = doc.CreateNode(XmlNodeType.Element, "ZIndex", "");
 			nodeZIndex1.InnerText = CurrItemIndex.ToString();
-			nodeTextBox1.AppendChild(nodeZIndex1);
+			nodeLine.AppendChild(nodeZIndex1);
 
 			XmlNode nodeStyle = doc.CreateNode(XmlNodeType.Element, "Style", "");
 			XmlNode nodeBorder = doc.CreateNode(XmlNodeType.Element, "Border", "");
@@ -1664,9 +1664,9 @@ namespace GuideWpfReportLibrary
 
 			nodeStyle.AppendChild(nodeBorder);
 
-			nodeTextBox1.AppendChild(nodeStyle);
+			nodeLine.AppendChild(nodeStyle);
 
-			return nodeTextBox1;
+			return nodeLine;
 		}
 		#endregion
 
@@ -1823,9 +1823,9 @@ namespace GuideWpfReportLibrary
 					tb.Name = "Description" + EditableControlList.Count;
 					tb.HorizontalAlignment = HorizontalAlignment.Left;
 					tb.VerticalAlignment = VerticalAlignment.Top;
-					tb.Margin = new Thickness(Math.Min(operation.srartP.X, operation.endP.X), Math.Min(operation.srartP.Y, operation.endP.Y), 0, 0);
-					tb.Width = Math.Abs(operation.srartP.X - operation.endP.X);
-					tb.Height = Math.Abs(operation.srartP.Y - operation.endP.Y);
+					tb.Margin = new Thickness(Math.Min(operation.startP.X, operation.endP.X), Math.Min(operation.startP.Y, operation.endP.Y), 0, 0);
+					tb.Width = Math.Abs(operation.startP.X - operation.endP.X);
+					tb.Height = Math.Abs(operation.startP.Y - operation.endP.Y);
 					tb.Editable = true;
 					tb.SetResourceReference(ReportTextBox.DefaultTextProperty, "GuideWpfReportLibrary_ReportControl_ReportTextBox_DefaultText");
 					tb.Text = "";
@@ -1842,9 +1842,9 @@ namespace GuideWpfReportLibrary
 					rl.Name = "Param" + EditableControlList.Count;
 					rl.HorizontalAlignment = HorizontalAlignment.Left;
 					rl.VerticalAlignment = VerticalAlignment.Top;
-					rl.Margin = new Thickness(Math.Min(operation.srartP.X, operation.endP.X), Math.Min(operation.srartP.Y, operation.endP.Y), 0, 0);
-					rl.Width = Math.Abs(operation.srartP.X - operation.endP.X);
-					rl.Height = Math.Abs(operation.srartP.Y - operation.endP.Y);
+					rl.Margin = new Thickness(Math.Min(operation.startP.X, operation.endP.X), Math.Min(operation.startP.Y, operation.endP.Y), 0, 0);
+					rl.Width = Math.Abs(operation.startP.X - operation.endP.X);
+					rl.Height = Math.Abs(operation.startP.Y - operation.endP.Y);
 					rl.Editable = true;
 					_SelectedControl = rl;
 					_SelectedControl.Selected = true;
@@ -1858,7 +1858,7 @@ namespace GuideWpfReportLibrary
 					ReportArrow arrow = new ReportArrow();
 					arrow.HorizontalAlignment = HorizontalAlignment.Left;
 					arrow.VerticalAlignment = VerticalAlignment.Top;
-					arrow.Refresh(operation.srartP, operation.endP);
+					arrow.Refresh(operation.startP, operation.endP);
 					_SelectedControl = arrow;
 					_SelectedControl.Selected = true;
 					_SelectedControlParent = arrow.Parent as Grid;
@@ -1879,17 +1879,17 @@ namespace GuideWpfReportLibrary
 			if (_objType != ObjType.None)
 			{
 				Grid panel = sender as Grid;
-				operation.srartP = e.GetPosition(panel);
+				operation.startP = e.GetPosition(panel);
 
 				Rectangle rect = new Rectangle();
 				rect.HorizontalAlignment = HorizontalAlignment.Left;
 				rect.VerticalAlignment = VerticalAlignment.Top;
-				rect.Margin = new Thickness(operation.srartP.X, operation.srartP.Y, 0, 0);
+				rect.Margin = new Thickness(operation.startP.X, operation.startP.Y, 0, 0);
 				rect.Width = 0;
 				rect.Height = 0;
 				rect.Stroke = new SolidColorBrush(Colors.Red);
 				rect.StrokeThickness = 2;
-				rect.Tag = operation.srartP;
+				rect.Tag = operation.startP;
 				panel.Children.Add(rect);
 				_DragDown = true;
 			}
@@ -2035,12 +2035,12 @@ namespace GuideWpfReportLibrary
 
 					element.BorderThickness = new Thickness(thick);
 					element.BorderBrush = new SolidColorBrush(Colors.LightGray);
-					TextBlock textBlock0 = new TextBlock();
-					textBlock0.HorizontalAlignment = HorizontalAlignment.Center;
-					textBlock0.VerticalAlignment = VerticalAlignment.Center;
-					textBlock0.FontSize = fontsize;
-					textBlock0.Text = "IR";
-					element.Child = textBlock0;
+					TextBlock textBlock = new TextBlock();
+					textBlock.HorizontalAlignment = HorizontalAlignment.Center;
+					textBlock.VerticalAlignment = VerticalAlignment.Center;
+					textBlock.FontSize = fontsize;
+					textBlock.Text = "IR";
+					element.Child = textBlock;
 					parent.Children.Add(element);
 				}
 				else if (node.Name.Contains("VLImage"))
@@ -2050,12 +2050,12 @@ namespace GuideWpfReportLibrary
 
 					element.BorderThickness = new Thickness(thick);
 					element.BorderBrush = new SolidColorBrush(Colors.LightGray);
-					TextBlock textBlock0 = new TextBlock();
-					textBlock0.HorizontalAlignment = HorizontalAlignment.Center;
-					textBlock0.VerticalAlignment = VerticalAlignment.Center;
-					textBlock0.FontSize = fontsize;
-					textBlock0.Text = "VL";
-					element.Child = textBlock0;
+					TextBlock textBlock = new TextBlock();
+					textBlock.HorizontalAlignment = HorizontalAlignment.Center;
+					textBlock.VerticalAlignment = VerticalAlignment.Center;
+					textBlock.FontSize = fontsize;
+					textBlock.Text = "VL";
+					element.Child = textBlock;
 					parent.Children.Add(element);
 				}
 				

@@ -328,7 +328,7 @@ namespace PelmeVik.MeasureControlLib
             _InnerPointList.Clear();
             int count = _pointList.Count;
             Point p1, p2;
-            List<Point> borderPoints1 = new List<Point>();
+            List<Point> borderPoints = new List<Point>();
             //计算多边形内部范围
             p1 = _pointList[0];
             for (int i = 1; i <= count; i++)
@@ -380,7 +380,7 @@ namespace PelmeVik.MeasureControlLib
                             else
                             {
                                 // When the crossing is not a whole pixel, one neighbouring whole
-                                // pixel goes into the main list and the other into borderPoints1.
+                                // pixel goes into the main list and the other into borderPoints.
                                 // The choice flips with the sign of the slope, so the main list
                                 // keeps one pixel per row that marks the edge.
                                 x_i = (int)x;
@@ -389,12 +389,12 @@ namespace PelmeVik.MeasureControlLib
                                 if (k > 0)
                                 {
                                     _InnerPointList.Add(new Point(x_i, j));
-                                    borderPoints1.Add(new Point(x_i + 1, j));
+                                    borderPoints.Add(new Point(x_i + 1, j));
                                 }
                                 else
                                 {
                                     _InnerPointList.Add(new Point(x_i + 1, j));
-                                    borderPoints1.Add(new Point(x_i, j));
+                                    borderPoints.Add(new Point(x_i, j));
                                 }
                             }
                         }
@@ -418,12 +418,12 @@ namespace PelmeVik.MeasureControlLib
                                 if (k > 0)
                                 {
                                     _InnerPointList.Add(new Point(x_i, j));
-                                    borderPoints1.Add(new Point(x_i + 1, j));
+                                    borderPoints.Add(new Point(x_i + 1, j));
                                 }
                                 else
                                 {
                                     _InnerPointList.Add(new Point(x_i + 1, j));
-                                    borderPoints1.Add(new Point(x_i, j));
+                                    borderPoints.Add(new Point(x_i, j));
                                 }
                             }
                         }
@@ -433,14 +433,14 @@ namespace PelmeVik.MeasureControlLib
                 // 处理横直行
                 if (y1 == y2)
                 {
-                    // Pixels on horizontal edges go only into borderPoints1, so they do not appear
+                    // Pixels on horizontal edges go only into borderPoints, so they do not appear
                     // as extra row boundaries during the fill.
                     if (x1 < x2)
                     {
                         for (double z = x1; z < x2; z++)
                         {
                             // 横向边需要加入边界点集合
-                            borderPoints1.Add(new Point(z, y1));
+                            borderPoints.Add(new Point(z, y1));
                         }
                     }
                     else
@@ -448,7 +448,7 @@ namespace PelmeVik.MeasureControlLib
                         for (double z = x1; z > x2; z--)
                         {
                             // 横向边需要加入边界点集合
-                            borderPoints1.Add(new Point(z, y1));
+                            borderPoints.Add(new Point(z, y1));
                         }
                     }
                 }
@@ -554,10 +554,10 @@ namespace PelmeVik.MeasureControlLib
             }
 
             // 检查是存在漏添加的顶点，在纵向添加点时，横向边依然要遵循边界线检查规则
-            count3 = borderPoints1.Count;
+            count3 = borderPoints.Count;
             for (int i = 0; i < count3; i++)
             {
-                _InnerPointList.Add(borderPoints1[i]);
+                _InnerPointList.Add(borderPoints[i]);
             }
             
             // The final list is sorted by Y, then X, and may hold duplicates. IsPositionOnControl
@@ -787,39 +787,39 @@ namespace PelmeVik.MeasureControlLib
 
             for (int i = 0; i < _pointList.Count; i++)
             {
-                MoveLineControl wLine = new MoveLineControl();
+                MoveLineControl edgeLine = new MoveLineControl();
                 if (i == _pointList.Count - 1)
                 {
-                    wLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[6]
+                    edgeLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[6]
                         .GetValue(Storyboard.TargetNameProperty).ToString();
-                    this.RegisterName(wLine.Name, wLine);
-                    wLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[0].X, _pointList[0].Y);
+                    this.RegisterName(edgeLine.Name, edgeLine);
+                    edgeLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[0].X, _pointList[0].Y);
                 }
                 else
                 {
-                    wLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[i + 1].X, _pointList[i + 1].Y);
+                    edgeLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[i + 1].X, _pointList[i + 1].Y);
                 }
-                wLine.SetNormalScale();
-                wLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
-                Layout.Children.Add(wLine);
+                edgeLine.SetNormalScale();
+                edgeLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
+                Layout.Children.Add(edgeLine);
             }
 
-            MoveLineControl wnLine = new MoveLineControl();
-            wnLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
-            wnLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[2]
+            MoveLineControl newEdgeLine = new MoveLineControl();
+            newEdgeLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
+            newEdgeLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[2]
                 .GetValue(Storyboard.TargetNameProperty).ToString();
-            this.RegisterName(wnLine.Name, wnLine);
-            wnLine.SetPoint(_pointList[_pointList.Count - 1].X, _pointList[_pointList.Count - 1].Y,
+            this.RegisterName(newEdgeLine.Name, newEdgeLine);
+            newEdgeLine.SetPoint(_pointList[_pointList.Count - 1].X, _pointList[_pointList.Count - 1].Y,
                 point.X, point.Y);
-            Layout.Children.Add(wnLine);
+            Layout.Children.Add(newEdgeLine);
 
-            wnLine = new MoveLineControl();
-            wnLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
-            wnLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[4]
+            newEdgeLine = new MoveLineControl();
+            newEdgeLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
+            newEdgeLine.Name = ((Storyboard)this.Resources["AddPointAnimation"]).Children[4]
                 .GetValue(Storyboard.TargetNameProperty).ToString();
-            this.RegisterName(wnLine.Name, wnLine);
-            wnLine.SetPoint(_pointList[0].X, _pointList[0].Y, point.X, point.Y);
-            Layout.Children.Add(wnLine);
+            this.RegisterName(newEdgeLine.Name, newEdgeLine);
+            newEdgeLine.SetPoint(_pointList[0].X, _pointList[0].Y, point.X, point.Y);
+            Layout.Children.Add(newEdgeLine);
 
             // While _AnimationOn is set, all mouse handlers do nothing. It is cleared only in the
             // storyboard Completed handlers.
@@ -898,11 +898,10 @@ namespace PelmeVik.MeasureControlLib
 
         private void LineDisappear_Completed(object sender, EventArgs e)
         {
-            Thickness point = _DelMovePointControl.Margin;
             // The corner is recovered from the marker's centre. _pointList.Remove matches by exact
             // Point equality, so this only works while the marker margin and the stored corner are
             // kept in step by MovePosition.
-            Point tmpPoint = new Point(point.Left + _DelMovePointControl.Width / 2, _DelMovePointControl.Margin.Top + _DelMovePointControl.Height / 2);
+            Point tmpPoint = new Point(_DelMovePointControl.Margin.Left + _DelMovePointControl.Width / 2, _DelMovePointControl.Margin.Top + _DelMovePointControl.Height / 2);
             this.UnregisterName(_DelMovePointControl.Name);
             Layout.Children.Remove(_DelMovePointControl);
             _pointList.Remove(tmpPoint);
@@ -936,8 +935,7 @@ namespace PelmeVik.MeasureControlLib
 
         private void DeletePoint()
         {
-            Thickness point = _DelMovePointControl.Margin;
-            Point tmpPoint = new Point(point.Left + _DelMovePointControl.Width / 2, _DelMovePointControl.Margin.Top + _DelMovePointControl.Height / 2);
+            Point tmpPoint = new Point(_DelMovePointControl.Margin.Left + _DelMovePointControl.Width / 2, _DelMovePointControl.Margin.Top + _DelMovePointControl.Height / 2);
             // IndexOf uses exact double equality with the centre rebuilt from Margin; a result of
             // -1 means no corner matched, and then none of the edge lines get the disappearing
             // names.
@@ -948,7 +946,7 @@ namespace PelmeVik.MeasureControlLib
             this.RegisterName(_DelMovePointControl.Name, _DelMovePointControl);
             for (int i = 0; i < _pointList.Count; i++)
             {
-                MoveLineControl wLine = new MoveLineControl();
+                MoveLineControl edgeLine = new MoveLineControl();
                 // Edge i joins corner i to corner i + 1, and the last edge wraps back to corner 0.
                 // The edge leaving the deleted corner gets the Children[2] name, and the edge
                 // entering it gets the Children[4] name, so the animation can fade both.
@@ -956,43 +954,43 @@ namespace PelmeVik.MeasureControlLib
                 {
                     if (i == index)
                     {
-                        wLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[2]
+                        edgeLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[2]
                             .GetValue(Storyboard.TargetNameProperty).ToString();
-                        this.RegisterName(wLine.Name, wLine);
+                        this.RegisterName(edgeLine.Name, edgeLine);
                     }
                     else if (i + 1 == index)
                     {
-                        wLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[4]
+                        edgeLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[4]
                         .GetValue(Storyboard.TargetNameProperty).ToString();
-                        this.RegisterName(wLine.Name, wLine);
+                        this.RegisterName(edgeLine.Name, edgeLine);
                     }
-                    wLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[i + 1].X, _pointList[i + 1].Y);
+                    edgeLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[i + 1].X, _pointList[i + 1].Y);
                 }
                 else
                 {
                     if (i == index)
                     {
-                        wLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[2]
+                        edgeLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[2]
                             .GetValue(Storyboard.TargetNameProperty).ToString();
-                        this.RegisterName(wLine.Name, wLine);
+                        this.RegisterName(edgeLine.Name, edgeLine);
                     }
                     else if (index == 0)
                     {
-                        wLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[4]
+                        edgeLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[4]
                         .GetValue(Storyboard.TargetNameProperty).ToString();
-                        this.RegisterName(wLine.Name, wLine);
+                        this.RegisterName(edgeLine.Name, edgeLine);
                     }
-                    wLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[0].X, _pointList[0].Y);
+                    edgeLine.SetPoint(_pointList[i].X, _pointList[i].Y, _pointList[0].X, _pointList[0].Y);
                 }
-                wLine.SetNormalScale();
-                wLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
-                Layout.Children.Add(wLine);
+                edgeLine.SetNormalScale();
+                edgeLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
+                Layout.Children.Add(edgeLine);
             }
 
-            MoveLineControl wnLine = new MoveLineControl();
-            wnLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[6]
+            MoveLineControl newEdgeLine = new MoveLineControl();
+            newEdgeLine.Name = ((Storyboard)this.Resources["LineJoinDisappear"]).Children[6]
                 .GetValue(Storyboard.TargetNameProperty).ToString();
-            this.RegisterName(wnLine.Name, wnLine);
+            this.RegisterName(newEdgeLine.Name, newEdgeLine);
             // These are the neighbours on either side of the deleted corner, wrapping at both
             // ends. For example, deleting index 0 of 5 corners joins corner 4 to corner 1 with the
             // Children[6] line.
@@ -1006,9 +1004,9 @@ namespace PelmeVik.MeasureControlLib
             {
                 tmpIndex2 = 0;
             }
-            wnLine.SetPoint(_pointList[tmpIndex].X, _pointList[tmpIndex].Y, _pointList[tmpIndex2].X, _pointList[tmpIndex2].Y);
-            wnLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
-            Layout.Children.Add(wnLine);
+            newEdgeLine.SetPoint(_pointList[tmpIndex].X, _pointList[tmpIndex].Y, _pointList[tmpIndex2].X, _pointList[tmpIndex2].Y);
+            newEdgeLine.SetValue(System.Windows.Controls.Panel.ZIndexProperty, -1);
+            Layout.Children.Add(newEdgeLine);
             polygon1.Visibility = System.Windows.Visibility.Hidden;
             _AnimationOn = true;
             ((Storyboard)this.Resources["LineJoinDisappear"]).Begin();

@@ -19,7 +19,7 @@ namespace PelmeVik.MeasureControlLib
         /// Kept in parallel with StaticLabelPanel.Children: entry i describes label i. Both lists
         /// must change together or index-based calls address the wrong label.
         /// </summary>
-        private List<AnalyserFormat> _AnalyserControlList = new List<AnalyserFormat>();
+        private List<AnalyserFormat> _AnalyserFormatList = new List<AnalyserFormat>();
 
         public RemarkControl()
         {
@@ -135,24 +135,24 @@ namespace PelmeVik.MeasureControlLib
                 StaticLabelPanel.Children.Add(label);
                 // The AnalyserFormat object itself is stored, not a copy, so SetStaticLabelPos
                 // later rewrites the caller's points list.
-                _AnalyserControlList.Add(analyserInfo);
+                _AnalyserFormatList.Add(analyserInfo);
             }
         }
 
         public void RemoveStaticLabel(int index)
         {
-            if (index >= 0 && index < _AnalyserControlList.Count)
+            if (index >= 0 && index < _AnalyserFormatList.Count)
             {
                 // Removing a label shifts every later index down by one, in both lists together.
                 StaticLabelPanel.Children.RemoveAt(index);
-                _AnalyserControlList.RemoveAt(index);
+                _AnalyserFormatList.RemoveAt(index);
             }
         }
 
         public void ClearAllStaticLabel()
         {
             StaticLabelPanel.Children.Clear();
-            _AnalyserControlList.Clear();
+            _AnalyserFormatList.Clear();
         }
 
         /// <summary>
@@ -162,9 +162,9 @@ namespace PelmeVik.MeasureControlLib
         /// <param name="list"></param>
         public void SetStaticLabelPos(int index, List<Point> list)
         {
-            if (index >= 0 && index < _AnalyserControlList.Count)
+            if (index >= 0 && index < _AnalyserFormatList.Count)
             {
-                AnalyserFormat analyserInfo = _AnalyserControlList[index];
+                AnalyserFormat analyserInfo = _AnalyserFormatList[index];
                 // The stored points are replaced in place, then the caption position is recomputed
                 // with the same rules as AddStaticLabels.
                 analyserInfo.points.Clear();
@@ -227,7 +227,7 @@ namespace PelmeVik.MeasureControlLib
 
         public void SetStaticLabelTxt(int index, string description)
         {
-            if (index >= 0 && index < _AnalyserControlList.Count)
+            if (index >= 0 && index < _AnalyserFormatList.Count)
             {
                 StaticLabel label = StaticLabelPanel.Children[index] as StaticLabel;
                 label.Text = description;
@@ -254,7 +254,7 @@ namespace PelmeVik.MeasureControlLib
 
         public int GetStaticLabelCount()
         {
-            return _AnalyserControlList.Count;
+            return _AnalyserFormatList.Count;
         }
 
         #region Mark

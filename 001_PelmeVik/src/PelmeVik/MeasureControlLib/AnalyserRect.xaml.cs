@@ -16,7 +16,7 @@ namespace PelmeVik.MeasureControlLib
     public partial class AnalyserRect : UserControl, baseAnalyser
     {
 
-        #region IBaseAnalyser接口事件
+        #region baseAnalyser接口事件
         public event EventHandler OnAnalyserLoaded;
         public event EventHandler OnAnalyserPositionChanged;
         public event EventHandler OnInnerOperationStatusChanged;
@@ -129,7 +129,7 @@ namespace PelmeVik.MeasureControlLib
             Layout.Children.Add(mp);
         }
 
-        #region IBaseAnalyser 接口实现
+        #region baseAnalyser 接口实现
         /// <summary>
         /// 指示控件是否处于外部可访问状态，如果为False那么无法响应内部操作和外部操作
         /// </summary>

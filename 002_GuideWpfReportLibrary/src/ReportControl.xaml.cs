@@ -1009,12 +1009,11 @@ namespace GuideWpfReportLibrary
 								Point startPoint = (panel.Children[k] as ReportArrow).GetStartPoint();
 								Point endPoint = (panel.Children[k] as ReportArrow).GetEndPoint();
 
-								XmlNode nodeLine = null;
 								// The arrow shaft is anchored at the end point, and its width and
 								// height are the signed distances to the start point, so they can
 								// be negative. TreatRDLCLine adjusts negative extents that would
 								// reach past the container's origin.
-								nodeLine = TreatRDLCLine(doc, CurrItemIndex, endPoint.Y * PageHeight / page.ActualHeight, endPoint.X * PageWidth / page.ActualWidth, (startPoint.X - endPoint.X) * PageWidth / page.ActualWidth, (startPoint.Y - endPoint.Y) * PageHeight / page.ActualHeight, (panel.Children[k] as ReportArrow).Thickness * PageHeight / page.ActualHeight, "Red");
+								XmlNode nodeLine = TreatRDLCLine(doc, CurrItemIndex, endPoint.Y * PageHeight / page.ActualHeight, endPoint.X * PageWidth / page.ActualWidth, (startPoint.X - endPoint.X) * PageWidth / page.ActualWidth, (startPoint.Y - endPoint.Y) * PageHeight / page.ActualHeight, (panel.Children[k] as ReportArrow).Thickness * PageHeight / page.ActualHeight, "Red");
 								rectItems.AppendChild(nodeLine);
 								++CurrItemIndex;
 
@@ -1040,7 +1039,7 @@ namespace GuideWpfReportLibrary
 									// The list layout is a 24 px group header row and 22 px value
 									// rows. Each row has a one-pixel-equivalent rule line, and all
 									// of these are converted to cm with the same page scale.
-									double TextSumHeight = 1 * 24 * (PageHeight / page.ActualHeight);
+									double TextSumHeight = 24 * (PageHeight / page.ActualHeight);
 									double TextHeight = ReportList.RowHeight * (PageHeight / page.ActualHeight);
 									// Half of the list width, after removing the width of the
 									// one-pixel divider, goes to each of the key and value

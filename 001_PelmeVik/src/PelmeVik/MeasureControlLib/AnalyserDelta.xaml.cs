@@ -365,8 +365,7 @@ namespace PelmeVik.MeasureControlLib
         //获取分析对象的像素坐标点
         public System.Windows.Point[] GetAnalyserPixels()
         {
-            System.Windows.Point[] points ={_pointList[0],_pointList[1]};
-            return points;
+            return new System.Windows.Point[] { _pointList[0], _pointList[1] };
         }
 
         #endregion
